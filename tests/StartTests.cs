@@ -48,6 +48,13 @@ namespace GenesisBoard.Tests
         }
 
         [Fact]
+        public void TheRulesShipBesideTheExe()
+        {
+            Assert.True(File.Exists(Path.Combine(Dir, "GenesisBoard.exe")));
+            Assert.Contains("Source Keys", File.ReadAllText(Path.Combine(Dir, "RULES.txt")));
+        }
+
+        [Fact]
         public void TheDiceSoundLoads()
         {
             using (var player = new SoundPlayer(Path.Combine(Dir, "assets", "dice-roll.wav"))) player.Load();
