@@ -16,8 +16,8 @@ namespace GenesisBoard.Tests
         }
         // Watchman with interference puts the Church's first target at 9, out of reach of Mara's d8 in Grit.
         static void CertainSetback(Engine e) { e.S.difficulty = "watchman"; e.S.interference = 1; e.Test(2, -1, false, false); }
-        // Ace of Lore (+3), a Supply (+2) and Mara's ability (+3) reach the Church's target of 7 on any roll.
         static Engine WithJokers() { var e = New(); e.S.deck.Remove(52); e.S.deck.Remove(53); e.S.relics = new[] { 52, 53 }.ToList(); return e; }
+        // Ace of Lore (+3), a Supply (+2) and Mara's ability (+3) reach the Church's target of 7 on any roll.
         static void CertainSuccess(Engine e) { Hold(e, 0); e.Test(0, 0, true, true); }
 
         [Fact]

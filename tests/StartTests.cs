@@ -10,9 +10,9 @@ namespace GenesisBoard.Tests
     public class StartTests
     {
         public static string Dir = AppDomain.CurrentDomain.BaseDirectory;
-        public static Engine New(string difficulty = "standard", uint seed = 1)
+        public static Engine New(string difficulty = "standard")
         {
-            var e = new Engine(Path.Combine(Dir, "data.json")); e.Start(seed, difficulty, "solo"); return e;
+            var e = new Engine(Path.Combine(Dir, "data.json")); e.Start(1, difficulty, "solo"); return e;
         }
 
         [Fact]
@@ -33,18 +33,21 @@ namespace GenesisBoard.Tests
         public void EveryMissionTargetStaysInRangeUnderEveryAdjustment()
         {
             foreach (var difficulty in new[] { "pilgrim", "standard", "watchman" })
+            {
+                // Preview changes no state, so one game serves every case of this challenge.
+                var e = New(difficulty);
                 for (int place = 0; place < 6; place++)
                     for (int mission = 0; mission < 2; mission++)
                         foreach (int relay in new[] { 0, 2 })
                             for (int interference = 0; interference < 2; interference++)
                             {
-                                var e = New(difficulty);
                                 e.S.progress = new[] { 0, 2, relay, 2, 2, 0 }; e.S.progress[place] = mission;
                                 e.S.positions[0] = place; e.S.interference = interference;
                                 var m = e.D.locations[place].missions[mission];
                                 int target = e.Preview(m.skills[0], -1, false, false).target;
                                 Assert.InRange(target, 6, 13);
                             }
+            }
         }
 
         [Fact]
