@@ -333,12 +333,12 @@ namespace GenesisBoard
         {
             Graphics g = e.Graphics; g.Clear(Color.FromArgb(16, 33, 24));
             using (Pen border = new Pen(Chosen ? Color.White : Accent, Chosen ? 4 : 1)) g.DrawRectangle(border, 2, 2, Width - 5, Height - 5);
-            using (SolidBrush brush = new SolidBrush(Accent)) g.DrawString(Rank, new Font("Georgia", 17), brush, 10, 8);
+            using (SolidBrush brush = new SolidBrush(Accent)) using (Font rankFont = new Font("Georgia", 17)) g.DrawString(Rank, rankFont, brush, 10, 8);
             // Only the top strip of the art is drawn, with the source height cut to the 90-pixel
             // box's aspect ratio, so wide images are not squashed.
             if (Art != null) g.DrawImage(Art, new Rectangle(10, 40, Width - 20, 90), new Rectangle(0, 0, Art.Width, Math.Min(Art.Height, (int)(Art.Width * 90.0 / (Width - 20)))), GraphicsUnit.Pixel);
-            g.DrawString(NameText, new Font("Georgia", 12), Brushes.Ivory, new RectangleF(10, 135, Width - 20, 35));
-            g.DrawString(Rule, new Font("Segoe UI", 8), Brushes.LightGray, new RectangleF(10, 171, Width - 20, 35));
+            using (Font nameFont = new Font("Georgia", 12)) g.DrawString(NameText, nameFont, Brushes.Ivory, new RectangleF(10, 135, Width - 20, 35));
+            using (Font ruleFont = new Font("Segoe UI", 8)) g.DrawString(Rule, ruleFont, Brushes.LightGray, new RectangleF(10, 171, Width - 20, 35));
             if (!Enabled) using (SolidBrush f = new SolidBrush(Color.FromArgb(90, 0, 0, 0))) g.FillRectangle(f, ClientRectangle);
         }
     }
