@@ -45,7 +45,7 @@ internal class GameForm:Form{
  /// messages rather than crashes.
  /// </summary>
  Button Btn(string text,Action fn,int width=310){var b=new Button{Text=text,Width=width,Height=35,FlatStyle=FlatStyle.Flat,BackColor=Color.FromArgb(37,60,43),ForeColor=Ink,Margin=new Padding(3,5,3,5)};b.Click+=delegate{try{fn();}catch(Exception ex){MessageBox.Show(ex.Message,"Genesis Code");}};return b;}
- void L(string t,int size=10,Color? color=null){var font=new Font(size>=15?"Georgia":"Segoe UI",size);var label=new Label{Text=t,Width=310,AutoSize=false,Height=Measure(t,size),ForeColor=color??Ink,Font=font,Margin=new Padding(3,5,3,5)};label.Disposed+=delegate{font.Dispose();};Side.Controls.Add(label);}
+ void AddLabel(string t,int size=10,Color? color=null){var font=new Font(size>=15?"Georgia":"Segoe UI",size);var label=new Label{Text=t,Width=310,AutoSize=false,Height=Measure(t,size),ForeColor=color??Ink,Font=font,Margin=new Padding(3,5,3,5)};label.Disposed+=delegate{font.Dispose();};Side.Controls.Add(label);}
  /// <summary>
  /// The label height is at least the font size plus 14, so short lines do not get clipped.
  /// </summary>
@@ -67,33 +67,33 @@ internal class GameForm:Form{
   // Tests need the ready phase, at least one action, and an unsecured location. Location 5 also
   // requires all three keys.
   int loc=s.positions[s.active];Hero hero=Engine.D.heroes[s.active];var mission=Engine.D.locations[loc].missions[Math.Min(s.progress[loc],1)];bool ready=s.phase=="ready";bool canTest=ready&&s.actions>0&&s.progress[loc]<2&&(loc!=5||Engine.Keys()==3);
-  if(s.phase=="won"||s.phase=="lost"){L(s.phase=="won"?"THE SOURCE IS RESTORED":"EXPEDITION ENDED",18,Gold);L(s.reason);}
-  L(hero.name+" at "+Engine.D.locations[loc].name,15,Gold);L(s.progress[loc]==2?"Location secured":mission.title,17);L(s.progress[loc]==2?Engine.D.locations[loc].reward:mission.text);
+  if(s.phase=="won"||s.phase=="lost"){AddLabel(s.phase=="won"?"THE SOURCE IS RESTORED":"EXPEDITION ENDED",18,Gold);AddLabel(s.reason);}
+  AddLabel(hero.name+" at "+Engine.D.locations[loc].name,15,Gold);AddLabel(s.progress[loc]==2?"Location secured":mission.title,17);AddLabel(s.progress[loc]==2?Engine.D.locations[loc].reward:mission.text);
   // The warning repeats the key requirement that disables the test buttons at location 5.
-  if(loc==5&&Engine.Keys()<3)L("Three Source Keys are required for Tower missions.",10,Color.Salmon);
+  if(loc==5&&Engine.Keys()<3)AddLabel("Three Source Keys are required for Tower missions.",10,Color.Salmon);
   if(canTest){foreach(int skill in mission.skills){int k=skill;Side.Controls.Add(Btn(Engine.D.suits[k].name+" d"+s.stats[s.active][k]+(k==Skill?" [selected]":""),()=>{Skill=k;Ability=false;UpdateGame();}));}
    var supply=new CheckBox{Text="Spend 1 Supply (+2)",Width=310,Checked=Supply,Enabled=s.supplies>0};supply.CheckedChanged+=delegate{Supply=supply.Checked;UpdateGame();};Side.Controls.Add(supply);
    // Hero 2's ability works with any skill. Hero 0's works only with skill 0, and hero 1's only
    // with skill 1. Each can be used once per game.
-   var ability=new CheckBox{Text=hero.ability+" (once per game)",Width=310,Checked=Ability,Enabled=!s.used[s.active]&&(s.active==2||(s.active==0&&Skill==0)||(s.active==1&&Skill==1))};ability.CheckedChanged+=delegate{Ability=ability.Checked;UpdateGame();};Side.Controls.Add(ability);L(hero.power,9);
-   var p=Engine.Preview(Skill,SelectedCard,Supply,Ability);AddDice(p.sides,0,0);L("d"+p.sides+" + "+p.bonus+" vs target "+p.target,14,Gold);
+   var ability=new CheckBox{Text=hero.ability+" (once per game)",Width=310,Checked=Ability,Enabled=!s.used[s.active]&&(s.active==2||(s.active==0&&Skill==0)||(s.active==1&&Skill==1))};ability.CheckedChanged+=delegate{Ability=ability.Checked;UpdateGame();};Side.Controls.Add(ability);AddLabel(hero.power,9);
+   var p=Engine.Preview(Skill,SelectedCard,Supply,Ability);AddDice(p.sides,0,0);AddLabel("d"+p.sides+" + "+p.bonus+" vs target "+p.target,14,Gold);
    // If the wav file cannot be played, a system sound plays instead.
    Side.Controls.Add(Btn("Roll mission test",()=>{if(Sound){try{new SoundPlayer(Path.Combine(BaseDir,"assets","dice-roll.wav")).Play();}catch{SystemSounds.Asterisk.Play();}}Engine.Test(Skill,SelectedCard,Supply,Ability);UpdateGame();}));}
-  if(s.interference>0||s.inspiration>0)L("Next test: "+(s.interference>0?"target +1 ":"")+(s.inspiration>0?"roll +1":""),9,Gold);
+  if(s.interference>0||s.inspiration>0)AddLabel("Next test: "+(s.interference>0?"target +1 ":"")+(s.inspiration>0?"roll +1":""),9,Gold);
   Roll roll=s.phase=="rolled"?s.pending:s.result;
-  if(roll!=null){if(s.phase=="rolled")Engine.Outcome(roll);AddDice(roll.sides,roll.roll,roll.traceDie);L("Skill d"+roll.sides+": "+roll.roll+"   Trace d6: "+roll.traceDie+"\n"+roll.roll+" + "+roll.bonus+" = "+roll.total+" / "+roll.target,14,Gold);L(roll.ok?"SUCCESS":"SETBACK",15);L(s.phase=="rolled"?(roll.ok?mission.success:mission.failure):roll.text);L("Integrity -"+roll.damage+" | Trace +"+roll.trace+"\nCourt effects and rewards apply afterward.",9);}
+  if(roll!=null){if(s.phase=="rolled")Engine.Outcome(roll);AddDice(roll.sides,roll.roll,roll.traceDie);AddLabel("Skill d"+roll.sides+": "+roll.roll+"   Trace d6: "+roll.traceDie+"\n"+roll.roll+" + "+roll.bonus+" = "+roll.total+" / "+roll.target,14,Gold);AddLabel(roll.ok?"SUCCESS":"SETBACK",15);AddLabel(s.phase=="rolled"?(roll.ok?mission.success:mission.failure):roll.text);AddLabel("Integrity -"+roll.damage+" | Trace +"+roll.trace+"\nCourt effects and rewards apply afterward.",9);}
   // A Joker is usable only after a roll and before any relic is committed. Card 52 can be played
   // on any roll. Other Jokers work only when the total is below the target.
   foreach(int id in s.relics){int relicCard=id;Button jb=Btn("JOKER: "+Engine.D.cards[relicCard].name,()=>Run(()=>Engine.Relic(relicCard),false));jb.Enabled=s.phase=="rolled"&&s.pending.relic==-1&&(relicCard==52||s.pending.total<s.pending.target);Side.Controls.Add(jb);}
   // Accepting settles the pending roll. Skill selection is reset afterward.
-  if(s.phase=="rolled"){L(s.pending.relic>=52?Engine.D.cards[s.pending.relic].name+" is committed.":"Use up to one Joker, then accept.",9);Side.Controls.Add(Btn("Accept result",()=>Run(()=>Engine.Settle(),true)));}
+  if(s.phase=="rolled"){AddLabel(s.pending.relic>=52?Engine.D.cards[s.pending.relic].name+" is committed.":"Use up to one Joker, then accept.",9);Side.Controls.Add(Btn("Accept result",()=>Run(()=>Engine.Settle(),true)));}
   if(ready&&s.actions>0)foreach(var place in Engine.D.locations){int target=place.id;var link=Engine.Route(target);if(link!=null)Side.Controls.Add(Btn("Move: "+place.name+(link.risk>0?" / Trace +"+link.risk:""),()=>Run(()=>Engine.Move(target),true)));}
   Button rest=Btn("Recover (1 action)",()=>Run(()=>Engine.Recover(),false),310);rest.Enabled=ready&&s.actions>0&&!s.rested;Side.Controls.Add(rest);
   Button stock=Btn("Resupply (Garage / Safehouse)",()=>Run(()=>Engine.Resupply(),false),310);stock.Enabled=ready&&s.actions>0&&!s.stocked&&(loc==1||loc==4);Side.Controls.Add(stock);
   // Ending the final turn while actions remain asks for confirmation, because it loses the game.
   Button end=Btn(s.turn==s.limit?"End final turn":"End turn / World Event",()=>{if(s.turn==s.limit&&s.actions>0&&MessageBox.Show("End the final turn now? This loses the game.","Final turn",MessageBoxButtons.YesNo)!=DialogResult.Yes)return;Run(()=>Engine.End(),true);},310);end.Enabled=ready;Side.Controls.Add(end);
-  if(s.lastEvent>=0){L("WORLD EVENT: "+Engine.D.events[s.lastEvent].title,12,Gold);L(Engine.D.events[s.lastEvent].text,9);}
-  L("Abilities used: "+string.Join(", ",Enumerable.Range(0,3).Where(i=>s.used[i]).Select(i=>Engine.D.heroes[i].shortName).ToArray())+"\nJokers spent: "+s.spent.Count+"/2",9);
+  if(s.lastEvent>=0){AddLabel("WORLD EVENT: "+Engine.D.events[s.lastEvent].title,12,Gold);AddLabel(Engine.D.events[s.lastEvent].text,9);}
+  AddLabel("Abilities used: "+string.Join(", ",Enumerable.Range(0,3).Where(i=>s.used[i]).Select(i=>Engine.D.heroes[i].shortName).ToArray())+"\nJokers spent: "+s.spent.Count+"/2",9);
   if(SelectedCard>=0&&canTest)Side.Controls.Add(Btn("Use no card",()=>{SelectedCard=-1;UpdateGame();},310));
   // The rule text follows the rank. Ace gives +3, ranks 2-4 give +1, ranks 5-9 give +2, and ranks
   // 10-13 give +3, with an extra effect on 11, 12 and 13. For example, rank 7 shows "+2 base".
