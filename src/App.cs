@@ -152,14 +152,13 @@ namespace GenesisBoard
             // before committing. The flat +3 ability bonus never applies to hero 2. The target
             // moves -1 on pilgrim and +1 on watchman, -1 at place 5 when place 2 is done, and +
             // interference. For example, target 8 on watchman with interference gives 10.
-            Roll p = new Roll {
+            return new Roll {
                 location = at, mission = S.progress[at], skill = skill, card = card, supply = supply, ability = ability,
                 sides = S.stats[S.active][skill],
                 bonus = Bonus(card, skill) + (supply ? 2 : 0) + (ability && S.active != 2 ? 3 : 0) + (skill == 0 && S.progress[0] == 2 ? 1 : 0) + S.inspiration,
                 target = m.target + (S.difficulty == "pilgrim" ? -1 : S.difficulty == "watchman" ? 1 : 0) - (at == 5 && S.progress[2] == 2 ? 1 : 0) + S.interference,
                 relic = -1
             };
-            return p;
         }
         public void Test(int skill, int card, bool supply, bool ability)
         {

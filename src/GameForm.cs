@@ -71,7 +71,7 @@ internal class GameForm:Form{
   AddLabel(hero.name+" at "+Engine.D.locations[loc].name,15,Gold);AddLabel(s.progress[loc]==2?"Location secured":mission.title,17);AddLabel(s.progress[loc]==2?Engine.D.locations[loc].reward:mission.text);
   // The warning repeats the key requirement that disables the test buttons at location 5.
   if(loc==5&&Engine.Keys()<3)AddLabel("Three Source Keys are required for Tower missions.",10,Color.Salmon);
-  if(canTest){foreach(int skill in mission.skills){int k=skill;Side.Controls.Add(Btn(Engine.D.suits[k].name+" d"+s.stats[s.active][k]+(k==Skill?" [selected]":""),()=>{Skill=k;Ability=false;UpdateGame();}));}
+  if(canTest){foreach(int skill in mission.skills){Side.Controls.Add(Btn(Engine.D.suits[skill].name+" d"+s.stats[s.active][skill]+(skill==Skill?" [selected]":""),()=>{Skill=skill;Ability=false;UpdateGame();}));}
    var supply=new CheckBox{Text="Spend 1 Supply (+2)",Width=310,Checked=Supply,Enabled=s.supplies>0};supply.CheckedChanged+=delegate{Supply=supply.Checked;UpdateGame();};Side.Controls.Add(supply);
    // Hero 2's ability works with any skill. Hero 0's works only with skill 0, and hero 1's only
    // with skill 1. Each can be used once per game.
@@ -84,7 +84,7 @@ internal class GameForm:Form{
   if(roll!=null){if(s.phase=="rolled")Engine.Outcome(roll);AddDice(roll.sides,roll.roll,roll.traceDie);AddLabel("Skill d"+roll.sides+": "+roll.roll+"   Trace d6: "+roll.traceDie+"\n"+roll.roll+" + "+roll.bonus+" = "+roll.total+" / "+roll.target,14,Gold);AddLabel(roll.ok?"SUCCESS":"SETBACK",15);AddLabel(s.phase=="rolled"?(roll.ok?mission.success:mission.failure):roll.text);AddLabel("Integrity -"+roll.damage+" | Trace +"+roll.trace+"\nCourt effects and rewards apply afterward.",9);}
   // A Joker is usable only after a roll and before any relic is committed. Card 52 can be played
   // on any roll. Other Jokers work only when the total is below the target.
-  foreach(int id in s.relics){int relicCard=id;Button jb=Btn("JOKER: "+Engine.D.cards[relicCard].name,()=>Run(()=>Engine.Relic(relicCard),false));jb.Enabled=s.phase=="rolled"&&s.pending.relic==-1&&(relicCard==52||s.pending.total<s.pending.target);Side.Controls.Add(jb);}
+  foreach(int relicCard in s.relics){Button jb=Btn("JOKER: "+Engine.D.cards[relicCard].name,()=>Run(()=>Engine.Relic(relicCard),false));jb.Enabled=s.phase=="rolled"&&s.pending.relic==-1&&(relicCard==52||s.pending.total<s.pending.target);Side.Controls.Add(jb);}
   // Accepting settles the pending roll. Skill selection is reset afterward.
   if(s.phase=="rolled"){AddLabel(s.pending.relic>=52?Engine.D.cards[s.pending.relic].name+" is committed.":"Use up to one Joker, then accept.",9);Side.Controls.Add(Btn("Accept result",()=>Run(()=>Engine.Settle(),true)));}
   if(ready&&s.actions>0)foreach(var place in Engine.D.locations){int target=place.id;var link=Engine.Route(target);if(link!=null)Side.Controls.Add(Btn("Move: "+place.name+(link.risk>0?" / Trace +"+link.risk:""),()=>Run(()=>Engine.Move(target),true)));}
@@ -97,7 +97,7 @@ internal class GameForm:Form{
   if(SelectedCard>=0&&canTest)Side.Controls.Add(Btn("Use no card",()=>{SelectedCard=-1;UpdateGame();},310));
   // The rule text follows the rank. Ace gives +3, ranks 2-4 give +1, ranks 5-9 give +2, and ranks
   // 10-13 give +3, with an extra effect on 11, 12 and 13. For example, rank 7 shows "+2 base".
-  foreach(int id in s.hand){int cardId=id;var c=Engine.D.cards[cardId];var card=new CardButton{Art=Pic(c.art),Rank=c.label+" "+Engine.D.suits[c.suit].symbol,NameText=c.name,Accent=ColorTranslator.FromHtml(Engine.D.suits[c.suit].color),Chosen=SelectedCard==cardId,Rule=c.rank==1?"Wild Ace: +3 to any test":"+"+(c.rank<=4?1:c.rank<=9?2:3)+" base / +2 matching"+(c.rank==11?" / Trace -1":c.rank==12?" / Integrity +1":c.rank==13?" / Supply +1":""),Enabled=canTest,AccessibleName=c.label+" "+Engine.D.suits[c.suit].name+" "+c.name};card.Click+=delegate{SelectedCard=SelectedCard==cardId?-1:cardId;UpdateGame();};Hand.Controls.Add(card);}
+  foreach(int cardId in s.hand){var c=Engine.D.cards[cardId];var card=new CardButton{Art=Pic(c.art),Rank=c.label+" "+Engine.D.suits[c.suit].symbol,NameText=c.name,Accent=ColorTranslator.FromHtml(Engine.D.suits[c.suit].color),Chosen=SelectedCard==cardId,Rule=c.rank==1?"Wild Ace: +3 to any test":"+"+(c.rank<=4?1:c.rank<=9?2:3)+" base / +2 matching"+(c.rank==11?" / Trace -1":c.rank==12?" / Integrity +1":c.rank==13?" / Supply +1":""),Enabled=canTest,AccessibleName=c.label+" "+Engine.D.suits[c.suit].name+" "+c.name};card.Click+=delegate{SelectedCard=SelectedCard==cardId?-1:cardId;UpdateGame();};Hand.Controls.Add(card);}
   Side.ResumeLayout();Board.Invalidate();
  }
  /// <summary>
